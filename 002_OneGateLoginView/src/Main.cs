@@ -1,0 +1,58 @@
+using System;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using CsCore;
+using Microsoft.Extensions.DependencyInjection;
+using OneGateLoginView.Services;
+using OneGateLoginView.ViewModel;
+using ISandboxCore = CsCore.Sandbox.ISandboxService;
+
+namespace OneGateLoginView;
+
+/// <summary>
+/// OneGate Login View Library.
+/// </summary>
+public static class Main
+{
+    /// <summary>
+    /// Configure Services
+    /// </summary>
+    /// <param name="options">The Command line option.</param>
+    /// <param name="exception">The Exception instance.</param>
+    public static void ConfigureService(Options options, Exception exception)
+    {
+        var serviceCollection = new ServiceCollection();
+
+        serviceCollection.AddSingleton<IUIDispatcher, WPFDispatcher>();
+
+        serviceCollection.AddSingleton<INavigationService, NavigationService>();
+
+        // The options and exception are captured once here, and every resolve returns this same
+        // instance.
+        serviceCollection.AddSingleton<IContextService>(new ContextService(options, exception));
+
+        serviceCollection.AddSingleton<ICommonServiceAPI>(new CommonServiceAPI());
+
+        serviceCollection.AddSingleton<ISandboxCore>(new CsCore.Sandbox.SandboxOperations());
+
+        // A single MainViewModel is shared by MainWindow, SandBoxView and WebViewView, so they all
+        // see one DisplayMessage. The page view models are transient and are created anew on each
+        // resolve.
+        serviceCollection.AddSingleton<MainViewModel>();
+
+        serviceCollection.AddTransient<ErrorViewModel>();
+
+        serviceCollection.AddTransient<HomeViewModel>();
+
+        serviceCollection.AddTransient<ProgressViewModel>();
+
+        serviceCollection.AddTransient<SandboxViewModel>();
+
+        serviceCollection.AddTransient<TenantCodeViewModel>();
+
+        serviceCollection.AddTransient<WebViewViewModel>();
+
+        // This replaces the process-wide provider. Ioc.Default accepts configuration only once and
+        // throws on a second call.
+        Ioc.Default.ConfigureServices(serviceCollection.BuildServiceProvider());
+    }
+}

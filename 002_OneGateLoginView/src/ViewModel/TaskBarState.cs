@@ -1,0 +1,11 @@
+namespace OneGateLoginView.ViewModel
+{
+     /// <summary>
+     /// Normal is the default value of this enum.
+     /// </summary>
+     enum TaskBarState
+    {
+        Normal,
+        Error
+    }
+}
