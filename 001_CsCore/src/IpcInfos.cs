@@ -69,8 +69,8 @@ namespace CsCore
         /// <summary>
         /// TenantCode and EmployeeId together form a unique index, so each pair may hold one row.
         /// </summary>
-        [SQLite.Indexed("CompositeKey", 1, true)] public string TenantCode { get; set; }
-        [SQLite.Indexed("CompositeKey", 2, true)] public string EmployeeId { get; set; }
+        [SQLite.Indexed("CompositeKey", 1, Unique = true)] public string TenantCode { get; set; }
+        [SQLite.Indexed("CompositeKey", 2, Unique = true)] public string EmployeeId { get; set; }
         public string ApId { get; set; }
         
         

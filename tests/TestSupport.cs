@@ -1,0 +1,38 @@
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+
+// The stand-in sandbox library keeps process-wide state, so the tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests;
+
+static class TestSupport
+{
+    [DllImport("libc", EntryPoint = "setenv")]
+    private static extern int SetEnv(string name, string value, int overwrite);
+
+    [DllImport("libc", EntryPoint = "unsetenv")]
+    private static extern int UnsetEnv(string name);
+
+    /// <summary>Sets a variable the native stand-in reads with getenv.</summary>
+    public static void SetNativeEnv(string name, string value)
+    {
+        if (value == null) UnsetEnv(name); else SetEnv(name, value, 1);
+    }
+
+    /// <summary>Starts a copy of sleep under a unique process name.</summary>
+    public static Process StartNamedSleep(out string name, int seconds = 30)
+    {
+        name = "p" + Guid.NewGuid().ToString("N")[..10];
+        var path = Path.Combine(Path.GetTempPath(), name);
+        File.Copy("/bin/sleep", path, true);
+        return Process.Start(path, seconds.ToString());
+    }
+
+    public static string NewTempDir()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "tests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+}
