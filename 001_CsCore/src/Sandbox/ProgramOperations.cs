@@ -62,4 +62,36 @@ namespace CsCore.Sandbox
             }
         }
     }
+
+    public static class ProgramOperations
+    {
+        /// <summary>
+        /// The registered programs that are running now, as the sandbox service reports them.
+        /// </summary>
+        public static RunningProgramInfo FindRunningProgram()
+        {
+            IntPtr ptr = IntPtr.Zero;
+            try
+            {
+                if (WEventNotify.GetRunningProgramList(out uint count, out ptr))
+                {
+                    return RunningProgramInfo.Error;
+                }
+                var result = ptr == IntPtr.Zero ? new List<WEventNotify.RegisteredProgramInfo>()
+                    : ptr.PtrToStructureList<WEventNotify.RegisteredProgramInfo>((int)count);
+                return new RunningProgramInfo(result.Select(x => new ProgramEntity(x.DisplayName, x.Path, x.Arguments)));
+            }
+            catch (Exception)
+            {
+                return RunningProgramInfo.Error;
+            }
+            finally
+            {
+                if (ptr != IntPtr.Zero)
+                {
+                    WEventNotify.ReleaseSandboxProcessMemory(ptr);
+                }
+            }
+        }
+    }
 }
