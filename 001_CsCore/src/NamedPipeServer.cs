@@ -23,24 +23,45 @@ namespace CsCore
         /// <summary>Blocks, serving connections until the process ends.</summary>
         public void Start()
         {
+            var pipe = Create();
             while (true)
             {
                 try
                 {
-                    using var pipe = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte);
                     pipe.WaitForConnection();
+                }
+                catch (Exception ex)
+                {
+                    Logger.Instance.WriteErrorLog("NamedPipeServer {0}: {1}", pipeName, ex.Message);
+                    pipe.Dispose();
+                    pipe = Create();
+                    continue;
+                }
+                // The next instance listens before this one closes, so no client finds the name gone.
+                var next = Create();
+                try
+                {
                     var request = ReadMessage(pipe, encoding);
                     var reply = handler(request) ?? string.Empty;
                     var bytes = encoding.GetBytes(reply + "\0");
                     pipe.Write(bytes, 0, bytes.Length);
                     pipe.Flush();
-                    pipe.WaitForPipeDrain();
                 }
                 catch (Exception ex)
                 {
                     Logger.Instance.WriteErrorLog("NamedPipeServer {0}: {1}", pipeName, ex.Message);
                 }
+                finally
+                {
+                    pipe.Dispose();
+                    pipe = next;
+                }
             }
+        }
+
+        private NamedPipeServerStream Create()
+        {
+            return new NamedPipeServerStream(pipeName, PipeDirection.InOut, 2, PipeTransmissionMode.Byte);
         }
 
         /// <summary>Reads characters up to a NUL or the end of the stream.</summary>

@@ -84,6 +84,19 @@ namespace CsCore
             }
         }
 
+        /// <summary>
+        /// An HttpClient through the system proxy, with the proxy credentials when there are any.
+        /// </summary>
+        public static HttpClient CreateHttpClient(ProxyInfo proxyInfo)
+        {
+            var handler = new HttpClientHandler { UseCookies = false };
+            if (proxyInfo != null && !proxyInfo.Empty)
+            {
+                handler.DefaultProxyCredentials = new NetworkCredential(proxyInfo.UserName, proxyInfo.Password);
+            }
+            return new HttpClient(handler) { Timeout = TimeSpan.FromSeconds(30) };
+        }
+
         public static bool SecureBrowserIsDefaultBrowser()
         {
             foreach (var scheme in new[] { "http", "https" })

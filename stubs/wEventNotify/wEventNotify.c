@@ -105,8 +105,9 @@ static int read_processes(proc_entry **out)
         memset(e, 0, sizeof *e);
         e->pid = pid;
         snprintf(e->name, sizeof e->name, "%.*s", (int)(close - open - 1), open + 1);
-        /* after ")": state ppid ... field 22 is the start time */
+        /* after ")": state ppid ... field 22 is the start time; a zombie no longer runs */
         char *p = close + 2;
+        if (*p == 'Z') continue;
         for (int field = 3; *p && field <= 22; field++) {
             if (field == 4) e->ppid = atoi(p);
             if (field == 22) e->start = strtoull(p, NULL, 10);
