@@ -29,6 +29,17 @@ static class TestSupport
         return Process.Start(path, seconds.ToString());
     }
 
+    /// <summary>The same, but not below this process: the login view waits for its own descendants.</summary>
+    public static Process StartDetachedSleep(out string name, int seconds = 30)
+    {
+        using var starter = StartNamedSleep(out name, 0);
+        starter.WaitForExit();
+        using var shell = Process.Start(new ProcessStartInfo("/bin/sh", $"-c \"'{Path.Combine(Path.GetTempPath(), name)}' {seconds} > /dev/null & echo $!\"") { RedirectStandardOutput = true });
+        var pid = int.Parse(shell.StandardOutput.ReadLine());
+        shell.WaitForExit();
+        return Process.GetProcessById(pid);
+    }
+
     public static string NewTempDir()
     {
         var dir = Path.Combine(Path.GetTempPath(), "tests-" + Guid.NewGuid().ToString("N"));

@@ -20,6 +20,16 @@ public static class Main
     /// <param name="exception">The Exception instance.</param>
     public static void ConfigureService(Options options, Exception exception)
     {
+        // This replaces the process-wide provider. Ioc.Default accepts configuration only once and
+        // throws on a second call.
+        Ioc.Default.ConfigureServices(CreateServiceCollection(options, exception).BuildServiceProvider());
+    }
+
+    /// <summary>
+    /// The services the login pages are joined by.
+    /// </summary>
+    internal static ServiceCollection CreateServiceCollection(Options options, Exception exception)
+    {
         var serviceCollection = new ServiceCollection();
 
         serviceCollection.AddSingleton<IUIDispatcher, WPFDispatcher>();
@@ -34,9 +44,8 @@ public static class Main
 
         serviceCollection.AddSingleton<ISandboxCore>(new CsCore.Sandbox.SandboxOperations());
 
-        // A single MainViewModel is shared by MainWindow, SandBoxView and WebViewView, so they all
-        // see one DisplayMessage. The page view models are transient and are created anew on each
-        // resolve.
+        // A single MainViewModel is shared by MainWindow and the navigation service. The page view
+        // models are transient and are created anew on each resolve.
         serviceCollection.AddSingleton<MainViewModel>();
 
         serviceCollection.AddTransient<ErrorViewModel>();
@@ -51,8 +60,6 @@ public static class Main
 
         serviceCollection.AddTransient<WebViewViewModel>();
 
-        // This replaces the process-wide provider. Ioc.Default accepts configuration only once and
-        // throws on a second call.
-        Ioc.Default.ConfigureServices(serviceCollection.BuildServiceProvider());
+        return serviceCollection;
     }
 }

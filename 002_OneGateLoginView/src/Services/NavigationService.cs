@@ -13,6 +13,11 @@ namespace OneGateLoginView.Services
             return this.Parameters.GetValueOrDefault(key) as T;
         }
 
+        public T GetScalarOrDefault<T>(string key) where T : struct
+        {
+            return this.Parameters.GetValueOrDefault(key) is T value ? value : default;
+        }
+
         public Dictionary<string, object> Parameters => this.parameters;
 
         private readonly Dictionary<string, object> parameters = new Dictionary<string, object>();

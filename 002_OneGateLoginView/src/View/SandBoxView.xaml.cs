@@ -1,59 +1,29 @@
-using System;
-using System.Windows;
-using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Messaging;
-using OneGateLoginView.Services;
 using OneGateLoginView.ViewModel;
+using System.Windows;
+using System.Windows.Controls;
 
-namespace OneGateLoginView.View;
-
-public partial class SandBoxView : Window,
-    IRecipient<DialogMessage>
+namespace OneGateLoginView.View
 {
-    // ViewModel
-    private readonly MainViewModel m_viewModel;
-
-    private readonly INavigationService m_navigationService;
-
-    public SandBoxView()
-    {
-        m_viewModel = Ioc.Default.GetRequiredService<MainViewModel>();
-        m_navigationService = Ioc.Default.GetRequiredService<INavigationService>();
-
-        // Navigation status text is routed into the shared view model's DisplayMessage.
-        m_navigationService.MessageChanged += (_, message) =>
-            m_viewModel.DisplayMessage = message;
-
-        this.InitializeComponent();
-    }
-
     /// <summary>
-    /// Sandboxログイン画面終了時の動作
+    /// SandBoxView.xaml の相互作用ロジック
     /// </summary>
-    private void MainWindow_Closing(object? sender, EventArgs e)
+    public partial class SandBoxView : UserControl, IRecipient<DialogMessage>
     {
-        // Sandbox teardown must not stop the window from closing.
-        try
+        public SandBoxView()
         {
-            // The call is skipped when ISandBox is null.
-            ISandBox?.ExitProcess();
+            InitializeComponent();
+
+            Loaded += (s, e) => (DataContext as SandboxViewModel)?.LoadedCommand.Execute(null);
+
+            WeakReferenceMessenger.Default.RegisterAll(this);
         }
-        catch (Exception)
+
+        void IRecipient<DialogMessage>.Receive(DialogMessage message)
         {
-            // 終了処理中の例外は無視する
+            // Blocks until the user dismisses the box, and only then invokes the callback.
+            MessageBox.Show(message.Message, Properties.Resources.RcStrWindowTitle, MessageBoxButton.OK, MessageBoxImage.Error);
+            message.Callback.Invoke();
         }
     }
-
-    #region IRcepientハンドラ
-
-    /// <summary>
-    /// デバッグメッセージ表示
-    /// </summary>
-    /// <param name="message"></param>
-    void IRecipient<DialogMessage>.Receive(DialogMessage message)
-    {
-        m_viewModel.DisplayMessage = message.Value;
-    }
-
-    #endregion
 }

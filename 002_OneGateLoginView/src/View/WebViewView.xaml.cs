@@ -3,6 +3,7 @@ using CsCore;
 using Microsoft.Web.WebView2.Core;
 using OneGateLoginView.Services;
 using OneGateLoginView.ViewModel;
+using System.IO;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
@@ -546,7 +547,15 @@ setTimeout(function(){{
         catch { }
     }
 
-
-
-
+    /// <summary>
+    /// sandboxへメッセージを送信
+    /// </summary>
+    /// <returns></returns>
+    public async Task<string> PostMessageToSandbox(string data)
+    {
+        // Serialising with JsonConvert turns data into a quoted, escaped JS string literal, so
+        // quotes or newlines in it cannot break the script. The awaited result is the script's
+        // return value, JSON-encoded.
+        return await WebViewer.ExecuteScriptAsync($"sandbox_onego.post({Newtonsoft.Json.JsonConvert.SerializeObject(data)});");
+    }
 }

@@ -358,7 +358,7 @@ internal partial class SandboxViewModel : ObservableObject, INavigationAware
         ChangeCanCloseOfMainWindow(true);
     }
 
-    public static NavigationContext GetNavigationContext(Mode mode, Options OptionsForBrowserProcess) {
+    public static NavigationContext GetNavigationContext(Mode mode, Options? OptionsForBrowserProcess = null) {
         return new NavigationContext(){
             Parameters = {
                 { "Mode", mode },
