@@ -1,5 +1,7 @@
 using System.Diagnostics;
 using System.Runtime.InteropServices;
+using CsCore;
+using OneGateServer;
 
 // The stand-in sandbox library keeps process-wide state, so the tests run one at a time.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -46,4 +48,19 @@ static class TestSupport
         Directory.CreateDirectory(dir);
         return dir;
     }
+}
+
+/// <summary>Tests against the OneGate stand-in server, each with its own settings database.</summary>
+public abstract class StandInServerTest : IDisposable
+{
+    protected readonly StubServer server = new StubServer(Path.Combine(AppContext.BaseDirectory, "tenants.json"));
+
+    protected StandInServerTest()
+    {
+        server.Start(0);
+        CommonServiceAPI.ServiceUrl = server.BaseUrl;
+        SettingDatabase.DatabasePath = Path.Combine(TestSupport.NewTempDir(), "Setting.db");
+    }
+
+    public void Dispose() => server.Dispose();
 }

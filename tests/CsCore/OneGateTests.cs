@@ -1,22 +1,11 @@
 using System.Net;
 using CsCore;
-using OneGateServer;
 using Xunit;
 
 namespace Tests.CsCore;
 
-public class OneGateTests : IDisposable
+public class OneGateTests : StandInServerTest
 {
-    private readonly StubServer server = new StubServer(Path.Combine(AppContext.BaseDirectory, "tenants.json"));
-
-    public OneGateTests()
-    {
-        server.Start(0);
-        CommonServiceAPI.ServiceUrl = server.BaseUrl;
-        SettingDatabase.DatabasePath = Path.Combine(TestSupport.NewTempDir(), "Setting.db");
-    }
-
-    public void Dispose() => server.Dispose();
 
     [Fact]
     public async Task Resolve_GivesTheTenantsServer_OrTenantIsNotExists()

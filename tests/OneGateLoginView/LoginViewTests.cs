@@ -2,23 +2,12 @@ using CsCore;
 using CsCore.Sandbox;
 using OneGateLoginView.Properties;
 using OneGateLoginView.ViewModel;
-using OneGateServer;
 using Xunit;
 
 namespace Tests.OneGateLoginView;
 
-public class LoginViewTests : IDisposable
+public class LoginViewTests : StandInServerTest
 {
-    private readonly StubServer server = new StubServer(Path.Combine(AppContext.BaseDirectory, "tenants.json"));
-
-    public LoginViewTests()
-    {
-        server.Start(0);
-        CommonServiceAPI.ServiceUrl = server.BaseUrl;
-        SettingDatabase.DatabasePath = Path.Combine(TestSupport.NewTempDir(), "Setting.db");
-    }
-
-    public void Dispose() => server.Dispose();
 
     private static Options NewOptions() => new Options { CacheDir = TestSupport.NewTempDir() };
 
