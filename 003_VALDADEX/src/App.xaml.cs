@@ -15,7 +15,6 @@ using Newtonsoft.Json.Linq;
 
 using Prism.Events;
 using Prism.Ioc;
-using Prism.Modularity;
 using Prism.Regions;
 using Prism.Unity;
 
@@ -153,6 +152,11 @@ namespace VALDADEX
             }
 
             GrobalInfo = GrobalSettingInfo.GetInstance();
+            // プロキシ認証の判定に使う "host:port"（ログインプロセスから引き継いだプロキシ）
+            if (Uri.TryCreate(AppManager.Instance.AppOption.ProxyInfo?.Uri, UriKind.Absolute, out var proxyUri))
+            {
+                GrobalInfo.ProxyString = proxyUri.Authority;
+            }
 
             // アプリケーションデータフォルダの取得
             string appPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
@@ -212,7 +216,7 @@ namespace VALDADEX
                     {
                         if (Hklm == null && LmHklm == null)
                         {
-                            MessageBox.Show(MessageResource.msgRuntimeNotFound, Properties.Resources.dlgComTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+                            MessageBox.Show(MessageResource.msgRuntimeNotFound, VALDADEX.Properties.Resources.dlgComTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                             _mutex.Close();
                             _mutex = null;
                             Shutdown();
@@ -224,7 +228,7 @@ namespace VALDADEX
                             {
                                 if (string.IsNullOrEmpty(LmHklm.GetValue("pv") as string))
                                 {
-                                    MessageBox.Show(MessageResource.msgRuntimeNotFound, Properties.Resources.dlgComTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+                                    MessageBox.Show(MessageResource.msgRuntimeNotFound, VALDADEX.Properties.Resources.dlgComTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                                     _mutex.Close();
                                     _mutex = null;
                                     Shutdown();
@@ -235,7 +239,7 @@ namespace VALDADEX
                             {
                                 if (string.IsNullOrEmpty(Hklm.GetValue("pv") as string))
                                 {
-                                    MessageBox.Show(MessageResource.msgRuntimeNotFound, Properties.Resources.dlgComTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+                                    MessageBox.Show(MessageResource.msgRuntimeNotFound, VALDADEX.Properties.Resources.dlgComTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                                     _mutex.Close();
                                     _mutex = null;
                                     Shutdown();
@@ -314,6 +318,7 @@ namespace VALDADEX
                 }
                 GrobalInfo.DownloadDir = downloadPath;
                 var dirbPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + "\\Talvora\\SecureBrowser Pro\\User Data\\EBWebView\\Default";
+                GrobalInfo.Webview2DirPath = dirbPath;
                 if (!System.IO.Directory.Exists(dirbPath))
                 {
                     System.IO.Directory.CreateDirectory(dirbPath);
