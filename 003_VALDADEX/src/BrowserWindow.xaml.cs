@@ -573,6 +573,57 @@ namespace VALDADEX
             }
         }
 
+        /// <summary>
+        /// Events the markup hands on to the view model.
+        /// </summary>
+        private void mainWindow_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            (DataContext as BrowserWindowViewModel)?.PreviewKeyDown(sender, e);
+        }
+
+        private void mainWindow_LocationChanged(object sender, EventArgs e)
+        {
+            (DataContext as BrowserWindowViewModel)?.WindowLocationChanged(sender, e);
+        }
+
+        // 戻る・進むボタンの右クリックで履歴を表示する
+        private void btnBack_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            (DataContext as BrowserWindowViewModel)?.BackButtonRightDownCommand.Execute();
+        }
+
+        private void btnBack_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            (DataContext as BrowserWindowViewModel)?.BackRightClickCommand.Execute();
+        }
+
+        private void btnForword_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            (DataContext as BrowserWindowViewModel)?.ForwordButtonRightDownCommand.Execute();
+        }
+
+        private void btnForword_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            (DataContext as BrowserWindowViewModel)?.ForwodRightClickCommand.Execute();
+        }
+
+        private void TravelLog_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if ((sender as ListBox)?.SelectedItem is TravelLogDataViewModel item)
+            {
+                (DataContext as BrowserWindowViewModel)?.GoTravelLogCommand.Execute(item.SiteUrl);
+            }
+        }
+
+        private void TabCloseButton_Click(object sender, RoutedEventArgs e)
+        {
+            if ((sender as FrameworkElement)?.DataContext is DragTabHeaderedItemViewModel vm && DataContext is BrowserWindowViewModel bvm)
+            {
+                IsTabBtnClose = true;
+                bvm.CloseTab(vm);
+            }
+        }
+
         private void miTabContextMenu_Click(object sender, RoutedEventArgs e)
         {
             if (sender is not FrameworkElement) return;

@@ -129,13 +129,13 @@ namespace VALDADEX
         }
 
         /// <summary>ビジュアルツリーで最初に見つかった T</summary>
-        public static T GetVisualChild<T>(DependencyObject parent) where T : DependencyObject
+        public static T GetVisualChild<T>(DependencyObject parent) where T : class
         {
             return parent.Descendants<T>().FirstOrDefault();
         }
 
         /// <summary>ビジュアルツリーの子孫のうち T のもの</summary>
-        public static IEnumerable<T> Descendants<T>(this DependencyObject parent) where T : DependencyObject
+        public static IEnumerable<T> Descendants<T>(this DependencyObject parent) where T : class
         {
             if (parent is not Visual && parent is not System.Windows.Media.Media3D.Visual3D)
             {

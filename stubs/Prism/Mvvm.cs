@@ -87,6 +87,8 @@ namespace Prism.Commands
         public DelegateCommand(Action execute) : base(_ => execute())
         {
         }
+
+        public void Execute() => Execute(null);
     }
 }
 

@@ -18,5 +18,7 @@ namespace VALDADEX.Resources
         public static string msgCloseComfirm => ResourceManager.GetString("msgCloseComfirm", Culture);
 
         public static string dlgLogoutComfirm => ResourceManager.GetString("dlgLogoutComfirm", Culture);
+
+        public static string msgDeleteComfirm => ResourceManager.GetString("msgDeleteComfirm", Culture);
     }
 }

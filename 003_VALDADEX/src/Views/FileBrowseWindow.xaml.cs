@@ -92,6 +92,11 @@ namespace VALDADEX.Views
             (DataContext as ViewModels.FileBrowseWindowViewModel).Navigate(IsFileSelectMode, InitFilePath);
         }
 
+        private void Window_KeyDown(object sender, KeyEventArgs e)
+        {
+            (DataContext as ViewModels.FileBrowseWindowViewModel)?.KeyDown(sender, e);
+        }
+
         private void ContextMenu_Opened(object sender, RoutedEventArgs e)
         {
             // Copy is enabled only while some path text is selected.
