@@ -1843,7 +1843,7 @@ namespace VALDADEX
         public void ShowCertificateDialog()
         {
             if (Certificate != null) {
-                X509Certificate2UI.DisplayCertificate(new X509Certificate2(Encoding.Unicode.GetBytes(Certificate)), Browser.Handle);
+                X509Certificate2UI.DisplayCertificate(new X509Certificate2(Convert.FromBase64String(Certificate)), Browser.Handle);
             }
 
         }
