@@ -58,18 +58,18 @@ sealed class LoginHarness : IDisposable
     public T Get<T>() => provider.GetRequiredService<T>();
 
     /// <summary>Waits for work the view models leave running (the browser's exit, deactivation).</summary>
-    public void WaitFor(Func<bool> condition)
+    public void WaitFor(Func<bool> condition, int seconds = 10)
     {
-        for (var i = 0; i < 200 && !condition(); i++) Thread.Sleep(50);
+        for (var i = 0; i < seconds * 20 && !condition(); i++) Thread.Sleep(50);
         Xunit.Assert.True(condition());
     }
 
     /// <summary>A browser that checks the hand-over is there and exits with the given code.</summary>
-    public static string WriteBrowser(int exitCode)
+    public static string WriteBrowser(int exitCode, double seconds = 0.2)
     {
         var name = $"browser-{exitCode}-{Guid.NewGuid():N}";
         var path = Path.Combine(AppContext.BaseDirectory, name);
-        File.WriteAllText(path, $"#!/bin/sh\n[ -n \"${Options.HandOverVariable}\" ] || exit 9\nsleep 0.2\nexit {exitCode}\n");
+        File.WriteAllText(path, $"#!/bin/sh\n[ -n \"${Options.HandOverVariable}\" ] || exit 9\nsleep {seconds}\nexit {exitCode}\n");
         File.SetUnixFileMode(path, (UnixFileMode)0x1ED);
         return name;
     }

@@ -147,6 +147,37 @@ public class LoginViewTests : StandInServerTest
     }
 
     [Fact]
+    public async Task SandboxSession_ServiceRestart_EndsTheBrowserAsAForcedLogout()
+    {
+        var stamp = Path.Combine(TestSupport.NewTempDir(), "service");
+        File.WriteAllText(stamp, "");
+        TestSupport.SetNativeEnv("WEVENTNOTIFY_SERVICE_STAMP", stamp);
+        try
+        {
+            new SettingDatabase().SaveConnectionInfo(new ConnectionInfo { TenantCode = "DEMO", Server = "og.example", Port = 443 });
+            var options = NewOptions();
+            options.BrowserProcesName = LoginHarness.WriteBrowser(0, 60);
+            using var login = new LoginHarness(options);
+            await login.Main.LoadedCommand.ExecuteAsync(null);
+            login.Get<global::OneGateLoginView.Services.INavigationService>().Navigate<SandboxViewModel>(
+                SandboxViewModel.GetNavigationContext(SandboxViewModel.Mode.Normal, new OneGateWebAPI { ConnectionInfo = options.ConnectionInfo }.ToOptions(null, null, options.CacheDir)));
+            await ((SandboxViewModel)login.Content).LoadedCommand.ExecuteAsync(null);
+
+            File.SetLastWriteTimeUtc(stamp, DateTime.UtcNow.AddMinutes(1));
+
+            // the service is polled each second, and the browser gets five seconds to close
+            login.WaitFor(() => login.Content is ErrorViewModel, 30);
+            var error = (ErrorViewModel)login.Content;
+            Assert.Equal((Resources.RsStrTitleForcedLogout, Resources.RsStrMsgServiceRestarted), (error.Title, error.Description));
+            Assert.False(login.Get<ISandboxService>().IsSandboxEnabled());
+        }
+        finally
+        {
+            TestSupport.SetNativeEnv("WEVENTNOTIFY_SERVICE_STAMP", null);
+        }
+    }
+
+    [Fact]
     public async Task SandboxSession_RefusedWhileAnIllegalProcessRuns_ListsIt()
     {
         using var process = TestSupport.StartDetachedSleep(out var name);
