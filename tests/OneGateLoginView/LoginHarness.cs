@@ -65,7 +65,7 @@ sealed class LoginHarness : IDisposable
     }
 
     /// <summary>A browser that checks the hand-over is there and exits with the given code.</summary>
-    public static string WriteBrowser(int exitCode, double seconds = 0.2)
+    public static string WriteBrowser(int exitCode, double seconds = 0.5)
     {
         var name = $"browser-{exitCode}-{Guid.NewGuid():N}";
         var path = Path.Combine(AppContext.BaseDirectory, name);
