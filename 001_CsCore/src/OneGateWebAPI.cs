@@ -36,15 +36,17 @@ namespace CsCore
 
         private string Url(string pathAndQuery) => ConnectionInfo.BaseUrl + pathAndQuery;
 
-        public bool IsOneGate(string url)
+        public bool IsOneGate(string url) => IsOneGate(url, out _);
+
+        private bool IsOneGate(string url, out Uri uri)
         {
-            return !ConnectionInfo.IsFQDNSEmpty && Uri.TryCreate(url, UriKind.Absolute, out var uri)
+            return Uri.TryCreate(url, UriKind.Absolute, out uri) && !ConnectionInfo.IsFQDNSEmpty
                 && string.Equals(uri.Host, ConnectionInfo.Server, StringComparison.OrdinalIgnoreCase) && uri.Port == ConnectionInfo.Port;
         }
 
         private bool IsPage(string url, string path)
         {
-            return IsOneGate(url) && string.Equals(new Uri(url).AbsolutePath.TrimEnd('/'), path, StringComparison.OrdinalIgnoreCase);
+            return IsOneGate(url, out var uri) && string.Equals(uri.AbsolutePath.TrimEnd('/'), path, StringComparison.OrdinalIgnoreCase);
         }
 
         public bool IsLoginUrl(string url) => IsPage(url, "/login");

@@ -35,7 +35,7 @@ namespace VALDADEX
         public static bool CheckUrl(string input, out string result)
         {
             result = (input ?? string.Empty).Trim();
-            if (Uri.TryCreate(result, UriKind.Absolute, out var uri) && !string.IsNullOrEmpty(uri.Scheme) && uri.Scheme.Length > 1
+            if (Uri.TryCreate(result, UriKind.Absolute, out var uri)
                 && (uri.IsFile || uri.Scheme == "about" || uri.Scheme == "edge" || !string.IsNullOrEmpty(uri.Host)))
             {
                 result = uri.IsFile ? uri.AbsoluteUri : result;
