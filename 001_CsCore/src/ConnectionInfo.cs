@@ -15,8 +15,8 @@ namespace CsCore
 
         [SQLite.Ignore] public bool IsFQDNSEmpty => string.IsNullOrEmpty(Server);
 
-        /// <summary>The OneGate server's base URL, e.g. https://host:443.</summary>
-        [SQLite.Ignore] public string BaseUrl => $"{Scheme}://{Server}:{Port}";
+        /// <summary>The OneGate server's base URL, e.g. https://host:8443; a default port is left out (https://host).</summary>
+        [SQLite.Ignore] public string BaseUrl => new UriBuilder(Scheme, Server, Port).Uri.GetLeftPart(UriPartial.Authority);
 
         public void From(OneGateServerInfo info)
         {

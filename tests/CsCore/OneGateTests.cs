@@ -27,7 +27,9 @@ public class OneGateTests : StandInServerTest
     {
         using var api = new OneGateWebAPI { ConnectionInfo = new ConnectionInfo { Server = "og.example", Port = 443 } };
 
-        Assert.Equal("https://og.example:443/login", api.UrlLogin);
+        Assert.Equal("https://og.example/login", api.UrlLogin);
+        Assert.Equal("https://og.example/favicon.ico", api.FaviConUrl);
+        Assert.Equal("http://og.example:8443", new ConnectionInfo { Server = "og.example", Port = 8443, Scheme = "http" }.BaseUrl);
         Assert.True(api.IsLoginUrl("https://og.example/login?next=1"));
         Assert.True(api.IsTopUrl("https://OG.example/top/"));
         Assert.True(api.IsPortalUrl("https://og.example/portal"));
@@ -35,6 +37,7 @@ public class OneGateTests : StandInServerTest
         Assert.True(api.IsChallengeUrl("https://og.example/ssb/challenge?apid=1"));
         Assert.True(api.IsAutoAuth("https://og.example/ssb/autoauth"));
         Assert.False(api.IsPortalUrl("https://og.example/login"));
+        Assert.True(api.IsOneGate("https://og.example/portal"));
         Assert.False(api.IsOneGate("https://og.example:8443/login"));
         Assert.False(api.IsOneGate("https://other.example/login"));
         Assert.False(api.IsLoginUrl(null));
