@@ -572,6 +572,7 @@ namespace VALDADEX
                 }
 
                 AppManager.Instance.FileSelectWindow = FileSelectWindow;
+                AppManager.Instance.SelectedFileList = null;
                 FileSelectWindow.ShowDialog();
                 if (AppManager.Instance.SelectedFileList != null && AppManager.Instance.SelectedFileList.Count > 0)
                 {
