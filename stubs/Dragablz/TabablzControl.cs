@@ -1,10 +1,13 @@
-// Stand-in for Dragablz: a TabControl whose tabs close through a callback, only what 003_VALDADEX
-// uses. No dragging or tearing tabs out.
+// Stand-in for Dragablz: a TabControl whose tabs close through a callback and can be torn off
+// into a new window, only what 003_VALDADEX uses. No reordering, docking or dropping onto a window.
 using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Data;
+using System.Windows.Input;
 using System.Windows.Markup;
+using System.Windows.Media;
 
 [assembly: XmlnsDefinition("http://dragablz.net/winfx/xaml/dragablz", "Dragablz")]
 [assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
@@ -83,8 +86,50 @@ namespace Dragablz
         public void Cancel() => IsCancelled = true;
     }
 
+    /// <summary>
+    /// A tab is clicked and dragged through its PART_Thumb: a press selects it, and dragging it out
+    /// of the tab strip tears it off into a new window.
+    /// </summary>
+    [TemplatePart(Name = "PART_Thumb", Type = typeof(Thumb))]
     public class DragablzItem : TabItem
     {
+        private Thumb thumb;
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            if (thumb != null)
+            {
+                thumb.DragStarted -= Thumb_DragStarted;
+                thumb.DragDelta -= Thumb_DragDelta;
+            }
+            thumb = GetTemplateChild("PART_Thumb") as Thumb;
+            if (thumb != null)
+            {
+                thumb.DragStarted += Thumb_DragStarted;
+                thumb.DragDelta += Thumb_DragDelta;
+            }
+        }
+
+        // The thumb takes the left press, so TabItem's own selection on click never runs.
+        private void Thumb_DragStarted(object sender, DragStartedEventArgs e) => IsSelected = true;
+
+        private void Thumb_DragDelta(object sender, DragDeltaEventArgs e)
+        {
+            var strip = VisualTreeHelper.GetParent(this) as UIElement;
+            var owner = ItemsControl.ItemsControlFromItemContainer(this) as TabablzControl;
+            if (strip == null || owner == null)
+            {
+                return;
+            }
+            var bounds = new Rect(strip.RenderSize);
+            bounds.Inflate(SystemParameters.MinimumHorizontalDragDistance, SystemParameters.MinimumVerticalDragDistance);
+            if (!bounds.Contains(Mouse.GetPosition(strip)))
+            {
+                thumb.CancelDrag();
+                owner.TearOff(owner.ItemContainerGenerator.ItemFromContainer(this));
+            }
+        }
     }
 
     /// <summary>
@@ -166,6 +211,8 @@ namespace Dragablz
             foreach (var presenter in presenters.Where(p => !Items.Contains(p.Content)))
             {
                 itemsHolder.Children.Remove(presenter);
+                // Lets go of the item's content, so a torn-off tab's content can show in its new window.
+                presenter.Content = null;
             }
             foreach (var item in Items.Cast<object>().Where(i => presenters.All(p => p.Content != i)))
             {
@@ -206,6 +253,50 @@ namespace Dragablz
             {
                 return;
             }
+            RemoveItem(item);
+            OnEmptied(window);
+        }
+
+        /// <summary>
+        /// Moves the item into a new window from the InterTabClient, placed at the pointer.
+        /// </summary>
+        internal void TearOff(object item)
+        {
+            var client = InterTabController?.InterTabClient;
+            var window = Window.GetWindow(this);
+            var source = PresentationSource.FromVisual(this);
+            if (client == null || window == null || source?.CompositionTarget == null)
+            {
+                return;
+            }
+            var pointer = source.CompositionTarget.TransformFromDevice.Transform(PointToScreen(Mouse.GetPosition(this)));
+            RemoveItem(item);
+            var host = client.GetNewHost(client, InterTabController.Partition, this);
+            host.TabablzControl.AddItem(item);
+            host.TabablzControl.SetCurrentValue(SelectedItemProperty, item);
+            host.Container.WindowStartupLocation = WindowStartupLocation.Manual;
+            host.Container.Left = pointer.X;
+            host.Container.Top = pointer.Y;
+            // The emptied window closes once the new one has loaded, so the program never finds
+            // itself with no window.
+            host.Container.Loaded += (s, e) => OnEmptied(window);
+            host.Container.Show();
+        }
+
+        private void AddItem(object item)
+        {
+            if (ItemsSource is IList list)
+            {
+                list.Add(item);
+            }
+            else
+            {
+                Items.Add(item);
+            }
+        }
+
+        private void RemoveItem(object item)
+        {
             if (ItemsSource is IList list)
             {
                 list.Remove(item);
@@ -214,6 +305,10 @@ namespace Dragablz
             {
                 Items.Remove(item);
             }
+        }
+
+        private void OnEmptied(Window window)
+        {
             if (Items.Count == 0 && window != null
                 && InterTabController?.InterTabClient?.TabEmptiedHandler(this, window) == TabEmptiedResponse.CloseWindowOrLayoutBranch)
             {
