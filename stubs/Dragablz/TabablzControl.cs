@@ -253,7 +253,7 @@ namespace Dragablz
             {
                 return;
             }
-            RemoveItem(item);
+            ItemList.Remove(item);
             OnEmptied(window);
         }
 
@@ -270,9 +270,9 @@ namespace Dragablz
                 return;
             }
             var pointer = source.CompositionTarget.TransformFromDevice.Transform(PointToScreen(Mouse.GetPosition(this)));
-            RemoveItem(item);
+            ItemList.Remove(item);
             var host = client.GetNewHost(client, InterTabController.Partition, this);
-            host.TabablzControl.AddItem(item);
+            host.TabablzControl.ItemList.Add(item);
             host.TabablzControl.SetCurrentValue(SelectedItemProperty, item);
             host.Container.WindowStartupLocation = WindowStartupLocation.Manual;
             host.Container.Left = pointer.X;
@@ -283,29 +283,8 @@ namespace Dragablz
             host.Container.Show();
         }
 
-        private void AddItem(object item)
-        {
-            if (ItemsSource is IList list)
-            {
-                list.Add(item);
-            }
-            else
-            {
-                Items.Add(item);
-            }
-        }
-
-        private void RemoveItem(object item)
-        {
-            if (ItemsSource is IList list)
-            {
-                list.Remove(item);
-            }
-            else
-            {
-                Items.Remove(item);
-            }
-        }
+        /// <summary>The bound list when there is one, else the control's own items.</summary>
+        private IList ItemList => ItemsSource as IList ?? Items;
 
         private void OnEmptied(Window window)
         {
