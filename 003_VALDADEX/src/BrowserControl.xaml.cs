@@ -1727,7 +1727,7 @@ namespace VALDADEX
         {
             try {
                 if (null != Browser && IntPtr.Zero != ChromeWidgetWindow) {
-                    Win32.SetFocus(ChromeWidgetWindow);
+                    SetFocus(ChromeWidgetWindow);
                 }
             }
             catch(Exception ex) {
@@ -1748,47 +1748,47 @@ namespace VALDADEX
 
         public void ShowFindDialog()
         {
-            Win32.Input[] inputs = new Win32.Input[4];
+            Input[] inputs = new Input[4];
 
             // Ctrl
-            inputs[0] = new Win32.Input();
+            inputs[0] = new Input();
             inputs[0].Type = 1; // keyboard
             inputs[0].ui.Keyboard.VirtualKey = 0x11;
-            inputs[0].ui.Keyboard.ScanCode = (ushort)Win32.MapVirtualKey(0x11, MAPVK_VK_TO_VSC);
+            inputs[0].ui.Keyboard.ScanCode = (ushort)MapVirtualKey(0x11, MAPVK_VK_TO_VSC);
             inputs[0].ui.Keyboard.Flags = 0;
             inputs[0].ui.Keyboard.Time = 0;
             inputs[0].ui.Keyboard.ExtraInfo = IntPtr.Zero;
 
             // F
-            inputs[1] = new Win32.Input();
+            inputs[1] = new Input();
             inputs[1].Type = 1; // keyboard
             inputs[1].ui.Keyboard.VirtualKey = 0x46;
-            inputs[1].ui.Keyboard.ScanCode = (ushort)Win32.MapVirtualKey(0x46, MAPVK_VK_TO_VSC);
+            inputs[1].ui.Keyboard.ScanCode = (ushort)MapVirtualKey(0x46, MAPVK_VK_TO_VSC);
             inputs[1].ui.Keyboard.Flags = 0;
             inputs[1].ui.Keyboard.Time = 0;
             inputs[1].ui.Keyboard.ExtraInfo = IntPtr.Zero;
 
             // F UP
-            inputs[2] = new Win32.Input();
+            inputs[2] = new Input();
             inputs[2].Type = 1; // keyboard
             inputs[2].ui.Keyboard.VirtualKey = 0x46;
-            inputs[2].ui.Keyboard.ScanCode = (ushort)Win32.MapVirtualKey(0x46, MAPVK_VK_TO_VSC);
+            inputs[2].ui.Keyboard.ScanCode = (ushort)MapVirtualKey(0x46, MAPVK_VK_TO_VSC);
             inputs[2].ui.Keyboard.Flags = 2;  //0x02:KEYEVENTF_KEYUP
             inputs[2].ui.Keyboard.Time = 0;
             inputs[2].ui.Keyboard.ExtraInfo = IntPtr.Zero;
 
             // Ctrl UP
-            inputs[3] = new Win32.Input();
+            inputs[3] = new Input();
             inputs[3].Type = 1; // keyboard
             inputs[3].ui.Keyboard.VirtualKey = 0x11;
-            inputs[3].ui.Keyboard.ScanCode = (ushort)Win32.MapVirtualKey(0x11, MAPVK_VK_TO_VSC);
+            inputs[3].ui.Keyboard.ScanCode = (ushort)MapVirtualKey(0x11, MAPVK_VK_TO_VSC);
             inputs[3].ui.Keyboard.Flags = 2; //0x02:KEYEVENTF_KEYUP
             inputs[3].ui.Keyboard.Time = 0;
             inputs[3].ui.Keyboard.ExtraInfo = IntPtr.Zero;
 
             System.Threading.Thread.Sleep(10);
-            Win32.SetFocus(ChromeWidgetWindow);
-            Win32.SendInput((uint)inputs.Length, inputs, Marshal.SizeOf(inputs[0]));
+            SetFocus(ChromeWidgetWindow);
+            SendInput((uint)inputs.Length, inputs, Marshal.SizeOf(inputs[0]));
         }
 
         // isZoomup == true: zoom up, isZoomup == false: zoome down
@@ -1799,45 +1799,45 @@ namespace VALDADEX
                 arrowKey = 0xBD;
             }
 
-            Win32.Input[] inputs = new Win32.Input[4];
+            Input[] inputs = new Input[4];
 
             // Ctrl
-            inputs[0] = new Win32.Input();
+            inputs[0] = new Input();
             inputs[0].Type = 1; // keyboard
             inputs[0].ui.Keyboard.VirtualKey = 0x11;
-            inputs[0].ui.Keyboard.ScanCode = (ushort)Win32.MapVirtualKey(0x11, MAPVK_VK_TO_VSC);
+            inputs[0].ui.Keyboard.ScanCode = (ushort)MapVirtualKey(0x11, MAPVK_VK_TO_VSC);
             inputs[0].ui.Keyboard.Flags = 0;
             inputs[0].ui.Keyboard.Time = 0;
             inputs[0].ui.Keyboard.ExtraInfo = IntPtr.Zero;
 
-            inputs[1] = new Win32.Input();
+            inputs[1] = new Input();
             inputs[1].Type = 1; // keyboard
             inputs[1].ui.Keyboard.VirtualKey = arrowKey;
-            inputs[1].ui.Keyboard.ScanCode = (ushort)Win32.MapVirtualKey(arrowKey, MAPVK_VK_TO_VSC);
+            inputs[1].ui.Keyboard.ScanCode = (ushort)MapVirtualKey(arrowKey, MAPVK_VK_TO_VSC);
             inputs[1].ui.Keyboard.Flags = 0;
             inputs[1].ui.Keyboard.Time = 0;
             inputs[1].ui.Keyboard.ExtraInfo = IntPtr.Zero;
 
-            inputs[2] = new Win32.Input();
+            inputs[2] = new Input();
             inputs[2].Type = 1; // keyboard
             inputs[2].ui.Keyboard.VirtualKey = arrowKey;
-            inputs[2].ui.Keyboard.ScanCode = (ushort)Win32.MapVirtualKey(arrowKey, MAPVK_VK_TO_VSC);
+            inputs[2].ui.Keyboard.ScanCode = (ushort)MapVirtualKey(arrowKey, MAPVK_VK_TO_VSC);
             inputs[2].ui.Keyboard.Flags = 2;  //0x02:KEYEVENTF_KEYUP
             inputs[2].ui.Keyboard.Time = 0;
             inputs[2].ui.Keyboard.ExtraInfo = IntPtr.Zero;
 
             // Ctrl UP
-            inputs[3] = new Win32.Input();
+            inputs[3] = new Input();
             inputs[3].Type = 1; // keyboard
             inputs[3].ui.Keyboard.VirtualKey = 0x11;
-            inputs[3].ui.Keyboard.ScanCode = (ushort)Win32.MapVirtualKey(0x11, MAPVK_VK_TO_VSC);
+            inputs[3].ui.Keyboard.ScanCode = (ushort)MapVirtualKey(0x11, MAPVK_VK_TO_VSC);
             inputs[3].ui.Keyboard.Flags = 2; //0x02:KEYEVENTF_KEYUP
             inputs[3].ui.Keyboard.Time = 0;
             inputs[3].ui.Keyboard.ExtraInfo = IntPtr.Zero;
 
             System.Threading.Thread.Sleep(10);
-            Win32.SetFocus(ChromeWidgetWindow);
-            Win32.SendInput((uint)inputs.Length, inputs, Marshal.SizeOf(inputs[0]));
+            SetFocus(ChromeWidgetWindow);
+            SendInput((uint)inputs.Length, inputs, Marshal.SizeOf(inputs[0]));
         }
 
         public void ShowCertificateDialog()

@@ -32,15 +32,6 @@ namespace VALDADEX
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         public static extern int GetClassName(IntPtr hWnd, StringBuilder lpClassName, int nMaxCount);
 
-        [DllImport("user32.dll", SetLastError = true)]
-        public static extern IntPtr SetFocus(IntPtr hWnd);
-
-        [DllImport("user32.dll", EntryPoint = "MapVirtualKeyW")]
-        public static extern uint MapVirtualKey(uint uCode, uint uMapType);
-
-        [DllImport("user32.dll", SetLastError = true)]
-        public static extern uint SendInput(uint nInputs, Input[] pInputs, int cbSize);
-
         [DllImport("user32.dll")]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool GetWindowPlacement(IntPtr hWnd, ref WINDOWPLACEMENT lpwndpl);
@@ -48,47 +39,6 @@ namespace VALDADEX
         [DllImport("user32.dll")]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool SetWindowPlacement(IntPtr hWnd, ref WINDOWPLACEMENT lpwndpl);
-
-        [StructLayout(LayoutKind.Sequential)]
-        public struct Input
-        {
-            public uint Type;
-            public InputUnion ui;
-        }
-
-        [StructLayout(LayoutKind.Explicit)]
-        public struct InputUnion
-        {
-            [FieldOffset(0)] public MouseInput Mouse;
-            [FieldOffset(0)] public KeyboardInput Keyboard;
-            [FieldOffset(0)] public HardwareInput Hardware;
-        }
-
-        public struct KeyboardInput
-        {
-            public ushort VirtualKey;
-            public ushort ScanCode;
-            public uint Flags;
-            public uint Time;
-            public IntPtr ExtraInfo;
-        }
-
-        public struct MouseInput
-        {
-            public int X;
-            public int Y;
-            public uint Data;
-            public uint Flags;
-            public uint Time;
-            public IntPtr ExtraInfo;
-        }
-
-        public struct HardwareInput
-        {
-            public uint uMsg;
-            public ushort wParamL;
-            public ushort wParamH;
-        }
 
         [StructLayout(LayoutKind.Sequential)]
         public struct POINT
