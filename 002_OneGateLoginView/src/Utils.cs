@@ -129,7 +129,7 @@ namespace OneGateLoginView
                         // certificate messages.
                         return sb.ToString();
                     }
-                    else if (e.HttpStatusCode == 400 && documentBody.ToLower().IndexOf("No required SSL certificate was sent".ToLower()) > 0)
+                    else if (e.HttpStatusCode == 400 && documentBody.ToLower().IndexOf("No required SSL certificate was sent".ToLower()) >= 0)
                     {
                         // With no certificates available the user is told none was found;
                         // otherwise the user is asked to pick one.

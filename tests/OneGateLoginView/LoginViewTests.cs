@@ -147,6 +147,23 @@ public class LoginViewTests : StandInServerTest
     }
 
     [Fact]
+    public async Task SandboxSession_BrowserThatFailsToStart_SwitchesTheSandboxOffAgain()
+    {
+        var options = NewOptions();
+        options.ConnectionInfo = new ConnectionInfo { TenantCode = "DEMO", Server = "og.example", Port = 443 };
+        options.BrowserProcesName = "no-such-browser";
+        using var login = new LoginHarness(options);
+        login.Get<global::OneGateLoginView.Services.INavigationService>().Navigate<SandboxViewModel>(
+            SandboxViewModel.GetNavigationContext(SandboxViewModel.Mode.Normal, options));
+
+        await ((SandboxViewModel)login.Content).LoadedCommand.ExecuteAsync(null);
+
+        var error = Assert.IsType<ErrorViewModel>(login.Content);
+        Assert.Equal((Resources.RsStrTitleFailedStartBrowserProcess, true), (error.Title, error.LoginButtonIsVisible));
+        Assert.False(login.Get<ISandboxService>().IsSandboxEnabled());
+    }
+
+    [Fact]
     public async Task SandboxSession_ServiceRestart_EndsTheBrowserAsAForcedLogout()
     {
         var stamp = Path.Combine(TestSupport.NewTempDir(), "service");

@@ -136,7 +136,23 @@ internal partial class SandboxViewModel : ObservableObject, INavigationAware
         catch (Exception ex)
         {
             Logger.Instance.WriteErrorLog(ex.ToString());
-            ShowError(Properties.Resources.RsStrTitleFailedStartBrowserProcess, ex.Message);
+            // The sandbox activated above is switched off again before logging in again is
+            // offered; if that fails, the error page offers no login.
+            sandboxService.ServiceRestartedAfterActivated -= SandboxServiceRestartedAfterActivated;
+            var deactivated = await Task.Run(() =>
+            {
+                try
+                {
+                    sandboxService.Deactivate();
+                    return true;
+                }
+                catch (Exception deactivateError)
+                {
+                    Logger.Instance.WriteErrorLog(deactivateError.ToString());
+                    return false;
+                }
+            });
+            ShowError(Properties.Resources.RsStrTitleFailedStartBrowserProcess, ex.Message, deactivated);
             return;
         }
 
