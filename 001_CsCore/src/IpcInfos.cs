@@ -98,7 +98,7 @@ namespace CsCore
 
     class SSBSession : IDisposable
     {
-        public static int KEY_SIZE = 1024;
+        public static int KEY_SIZE = 2048;
         /// <summary>
         /// Every session creates a fresh key pair at construction; ImportRSAKey replaces it with a
         /// saved one.

@@ -18,7 +18,7 @@ public class SSBSessionTests
         Assert.Equal(Environment.MachineName, (string)json["nickname"]);
         using var rsa = RSA.Create();
         rsa.ImportRSAPublicKey(Base64url.Decode((string)json["publicKey"]), out _);
-        Assert.Equal(1024, rsa.KeySize);
+        Assert.Equal(2048, rsa.KeySize);
     }
 
     [Fact]
