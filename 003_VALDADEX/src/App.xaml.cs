@@ -266,10 +266,10 @@ namespace VALDADEX
                 if (!System.IO.Directory.Exists(userPath))
                 {
                     System.IO.Directory.CreateDirectory(userPath);
-                    // 書き込み権限を追加
+                    // 書き込み権限を追加（各ユーザーが自分のフォルダーを作れるだけで、下位には継承しない）
                     FileSystemAccessRule pathRule = new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null),
-                        FileSystemRights.FullControl,
-                        InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
+                        FileSystemRights.ReadAndExecute | FileSystemRights.CreateDirectories,
+                        InheritanceFlags.None,
                         PropagationFlags.None,
                         AccessControlType.Allow);
                     DirectoryInfo pInfo = new DirectoryInfo(userPath);
@@ -281,8 +281,8 @@ namespace VALDADEX
                 if (!System.IO.Directory.Exists(GrobalInfo.AppFilePath))
                 {
                     System.IO.Directory.CreateDirectory(GrobalInfo.AppFilePath);
-                    // 書き込み権限を追加
-                    FileSystemAccessRule accessRule = new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null),
+                    // 書き込み権限を追加（このユーザーにのみ）
+                    FileSystemAccessRule accessRule = new FileSystemAccessRule(WindowsIdentity.GetCurrent().User,
                         FileSystemRights.FullControl,
                         InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
                         PropagationFlags.None,
@@ -612,7 +612,7 @@ namespace VALDADEX
                             FileDirectoryViewModel item = list[i] as FileDirectoryViewModel;
                             if (item != null && !item.IsDirectory)
                             {
-                                if (i == 0)
+                                if (result.Length == 0)
                                 {
                                     result.Append(System.IO.Path.GetDirectoryName(item.FilePath) );
                                 }

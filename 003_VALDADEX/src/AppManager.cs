@@ -1046,7 +1046,8 @@ namespace VALDADEX
 
         private void DownloadProgressTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            IEnumerable<DownloadItemViewModel> downloadItems = DownloadItemList.Where(p => p.IsDownloading == true);
+            // The list changes on the UI thread, so it is read there.
+            IEnumerable<DownloadItemViewModel> downloadItems = Application.Current.Dispatcher.Invoke(() => DownloadItemList.Where(p => p.IsDownloading == true).ToList());
             if (downloadItems != null && downloadItems.ToList().Count > 0)
             {
                 var maxProgress = downloadItems.Sum(p => Convert.ToDecimal(p.MaxProgress));
@@ -1054,7 +1055,7 @@ namespace VALDADEX
                 this.DownloadStatus = DL_STATE_PROGRESS;
 
                 VALDADEX.Event.DownloadProgressCangedEventArgs ev = new DownloadProgressCangedEventArgs();
-                ev.CurrentRatio = (int)Math.Truncate((currentProgress / maxProgress) * 100);
+                ev.CurrentRatio = maxProgress == 0 ? 0 : (int)Math.Truncate((currentProgress / maxProgress) * 100);
                 ev.DownloadStatus = DownloadStatus;
                 // 進捗状況を更新
                 this.Messaging.DownloadProgressCanged.Publish(ev);
@@ -1866,6 +1867,7 @@ namespace VALDADEX
                 {
                     // 他のユーザーが選択したときに発生する模様
                     Logger.WriteErrorLog("_ServerStream ended waiting connection: invalid: " + ex.Message);
+                    m_Npss.Dispose();
                     continue;
 
                 }

@@ -90,16 +90,15 @@ namespace VALDADEX
 
             fwElement.Unloaded += this.AttachedElement_Unloaded;
 
+            // These are stored before the early Loaded call below, which reads AttachedElement.
+            this.AttachedElement = fwElement;
+            this.BoundProperty = boundProperty;
+
             // UserControl が ResourceDictionary を参照し、
             // UserControl のインクルード元の親要素が既にロード済の場合
             // UserControl.Loaded イベントではインクルード元の親要素の Loaded イベントは発生しないので UserControl.P:IsLoaded で判断する
             if (fwElement.IsLoaded && fwElement.GetValue(boundProperty) == null)
                 this.AttachedElement_Loaded(fwElement, new RoutedEventArgs());
-
-            // These are stored after the early Loaded call above; code reached from that call
-            // should not rely on BoundProperty being set yet.
-            this.AttachedElement = fwElement;
-            this.BoundProperty = boundProperty;
 
             // 添付プロパティに値が登録されているプロパティを指定した場合
             if (this.BoundProperty != null)

@@ -683,7 +683,7 @@ namespace VALDADEX
 
             bool isExistOpenLinkInNewWindowMenu = false;
             IList<CoreWebView2ContextMenuItem> menuList = e.MenuItems;
-            for (int i0 = 0; i0 < menuList.Count; i0++) {
+            for (int i0 = menuList.Count - 1; i0 >= 0; i0--) {
                 if (menuList[i0].Name == "openLinkInNewWindow") {
                     menuList.RemoveAt(i0);
                     isExistOpenLinkInNewWindowMenu = true;
@@ -2003,7 +2003,7 @@ namespace VALDADEX
             Canceled,
         }
         private static BasicAuthStatus ProxyAuthStatus = BasicAuthStatus.NotAuthed;
-        private static bool RestoredBrowserData = true;
+        private static bool RestoredBrowserData = false;
         private static ProxyAuthInfo ProxyAuth = new ProxyAuthInfo();
 
         [DataContract]

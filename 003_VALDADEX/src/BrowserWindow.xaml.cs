@@ -676,10 +676,9 @@ namespace VALDADEX
 
                 var mp = System.Windows.Forms.Cursor.Position;
                 var p = new Point(mp.X / scaleX, mp.Y / scaleY);
-                var p2 = ct.TransformFromDevice.Transform(p);
 
                 // IE8は左下にポップアップ表示していたが、できていないため、上方向に移動表示するように対応
-                if (Top + ActualHeight - p2.Y < 32)
+                if (Top + ActualHeight - p.Y < 32)
                 {
                     ttStatusText.VerticalOffset = 15;  // 矢印の大きさを引きます
                 }

@@ -1376,7 +1376,7 @@ namespace VALDADEX
             }
 
             // Only the active tab's security change refreshes the icon.
-            if (ActiveApp.Uid == eventArgs.Uid)
+            if (ActiveApp != null && ActiveApp.Uid == eventArgs.Uid)
             {
                 RaisePropertyChanged("SiteSeurityState");
             }
@@ -1391,7 +1391,7 @@ namespace VALDADEX
             }
 
             // Only the active tab's zoom change updates the displayed zoom.
-            if (ActiveApp.Uid == eventArgs.Uid)
+            if (ActiveApp != null && ActiveApp.Uid == eventArgs.Uid)
             {
                 ZoomRatio = eventArgs.ZoomRatio;
             }

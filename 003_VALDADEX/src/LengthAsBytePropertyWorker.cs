@@ -95,7 +95,7 @@ namespace VALDADEX
             var hcImeIsActivation = (InputMethod.Current.ImeState == InputMethodState.On);
 
             // MaxLengthを超えているか・超える場合はtextが書き換わっている
-            if (hcImeIsActivation && total > max)
+            if (hcImeIsActivation && max > 0 && total > max)
             {
                 int idx = textbox.CaretIndex;
 
@@ -130,7 +130,7 @@ namespace VALDADEX
                 return;
 
             }
-            else if (!hcImeIsActivation && (total - selectlength + length) > max)
+            else if (!hcImeIsActivation && max > 0 && (total - selectlength + length) > max)
             {
                 // EventRouteの解除
                 e.Handled = true;
@@ -230,14 +230,18 @@ namespace VALDADEX
                 }
                 else
                 {
-                    // Character count mode: when there is no room left, ptString is kept whole,
-                    // not emptied as in the byte branch.
+                    // Character count mode: when there is no room left, nothing is pasted, as in the
+                    // byte branch.
                     if (textbox.MaxLength > 0 && (textbox.Text.Length - selectstr.Length + ptString.Length) > textbox.MaxLength)
                     {
                         int calc = (textbox.MaxLength - textbox.Text.Length + selectstr.Length);
                         if (calc > 0)
                         {
                             ptString = SysUtil.CutCharLength(ptString, calc);
+                        }
+                        else
+                        {
+                            ptString = string.Empty;
                         }
                     }
                 }

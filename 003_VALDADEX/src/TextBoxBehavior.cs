@@ -98,11 +98,14 @@ namespace VALDADEX
             }
             bool isFocused = (bool)e.NewValue;
 
-            // The handler is added when the flag turns true but never removed when it turns false,
-            // and each true value adds it again.
+            // The handler is added when the flag turns true and removed when it turns false.
             if (isFocused)
             {
                 textbox.PreviewGotKeyboardFocus += SelectTextOnFocus;
+            }
+            else
+            {
+                textbox.PreviewGotKeyboardFocus -= SelectTextOnFocus;
             }
         }
 
