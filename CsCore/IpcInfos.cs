@@ -31,12 +31,12 @@ namespace CsCore
             return uri.Equals(target);
         }
     }
-    public class InofBase
+    public class InfoBase
     {
         public string CreatedUTC { get; set; }
         public string UpdatedUTC { get; set; }
 
-        public InofBase SetDateTime()
+        public InfoBase SetDateTime()
         {
             // Only the first call stamps the creation time; later calls refresh just UpdatedUTC.
             if (CreatedUTC == null)
@@ -63,7 +63,7 @@ namespace CsCore
     }
     
 
-    public class ApIdInfo : InofBase
+    public class ApIdInfo : InfoBase
     {
         [SQLite.PrimaryKey, SQLite.AutoIncrement] public int ID { get; set; }
         /// <summary>
@@ -75,7 +75,7 @@ namespace CsCore
         
         
     }
-    public class SelectedCertInfo : InofBase
+    public class SelectedCertInfo : InfoBase
     {
         [SQLite.PrimaryKey, SQLite.AutoIncrement] public int ID { get; set; }
         public string Subject { get; set; }
@@ -121,10 +121,10 @@ namespace CsCore
             }
             try
             {
-                var dencrypted_data = Base64url.Decode(challenge_base64);
+                var encrypted_data = Base64url.Decode(challenge_base64);
                 // The second argument selects OAEP padding with SHA-1; the plaintext is returned
                 // re-encoded as base64url, so the caller gets text, not raw bytes.
-                return Base64url.Encode(rsaKey.Decrypt(dencrypted_data, true));
+                return Base64url.Encode(rsaKey.Decrypt(encrypted_data, true));
             }catch(Exception e)
             {
                 Logger.Instance.WriteErrorLog(e.ToString());
@@ -140,11 +140,11 @@ namespace CsCore
         {
             // Includes the private parameters, so the result can fully restore this session's key
             // pair through ImportRSAKey.
-            return Base64url.Encode(System.Text.Encoding.UTF8.GetBytes(rsaKey.ToXmlString(true)));
+            return Base64url.Encode(Encoding.UTF8.GetBytes(rsaKey.ToXmlString(true)));
         }
         public void ImportRSAKey(string data)
         {
-            rsaKey.FromXmlString(System.Text.Encoding.UTF8.GetString(Base64url.Decode(data)));
+            rsaKey.FromXmlString(Encoding.UTF8.GetString(Base64url.Decode(data)));
         }
 
     }

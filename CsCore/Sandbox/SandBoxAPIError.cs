@@ -27,7 +27,7 @@ namespace CsCore.Sandbox
 
     public class RebootRequiredException : SandBoxUnavailableError
     {
-        public RebootRequiredException() : base(Resources.RsStrMsgSystemRootIsRequred) { }
+        public RebootRequiredException() : base(Resources.RsStrMsgSystemRebootIsRequired) { }
     }
 
     /// <summary>
@@ -40,6 +40,6 @@ namespace CsCore.Sandbox
 
     public class ActivationFailedException : Exception
     {
-        public ActivationFailedException() : base(Resources.RsStrMsgFaieldToActivateWrappingBox) { }
+        public ActivationFailedException() : base(Resources.RsStrMsgFailedToActivateWrappingBox) { }
     }
 }
