@@ -11,7 +11,7 @@ namespace OneGateLoginView.Converters
             try
             {
                 // A null or non-bool value fails the unboxing and yields true.
-                return(bool)!(bool)value;
+                return !(bool)value;
             }
             catch
             {

@@ -30,15 +30,14 @@ namespace OneGateLogin
         }
 
         [DllImport("user32", EntryPoint = "SetWindowLongPtrW", ExactSpelling = true, SetLastError = true)]
-        private static extern nint SetWindowLongPtrW(nint hwnd, uint dwNewLong, nint nIndex);
+        private static extern nint SetWindowLongPtrW(nint hwnd, uint nIndex, nint dwNewLong);
 
         private void AutofillForm_Load(object sender, System.EventArgs e)
         {
-            uint GWL_ID = 0;
-            GWL_ID = unchecked((uint)-12);
-            SetWindowLongPtrW(this.textUser.Handle, GWL_ID, (nint)1001);
-            SetWindowLongPtrW(this.textPassword.Handle, GWL_ID, (nint)1002);
-            SetWindowLongPtrW(this.btnOK.Handle, GWL_ID, (nint)1003);
+            uint GWL_ID = unchecked((uint)-12);
+            SetWindowLongPtrW(this.textUser.Handle, GWL_ID, 1001);
+            SetWindowLongPtrW(this.textPassword.Handle, GWL_ID, 1002);
+            SetWindowLongPtrW(this.btnOK.Handle, GWL_ID, 1003);
         }
 
         /// <summary>

@@ -183,10 +183,10 @@ namespace OneGateLoginView.View
 
         void IRecipient<HideMessage>.Receive(HideMessage message)
         {
-            Dispatcher.Invoke((Action)(() =>
+            Dispatcher.Invoke(() =>
             {
                 Hide();
-            }));
+            });
         }
 
         void IRecipient<ShowMessage>.Receive(ShowMessage message)

@@ -181,7 +181,6 @@ public partial class WebViewView : UserControl,IRecipient<Webview2DiposeMessage>
             // so it happens after this completion handler has returned.
             Task.Run(() =>
             {
-                var devmode = ViewModel.Options.IsDebugMode;
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                   
@@ -291,7 +290,7 @@ public partial class WebViewView : UserControl,IRecipient<Webview2DiposeMessage>
         {
             var timer = new System.Windows.Threading.DispatcherTimer(System.Windows.Threading.DispatcherPriority.Normal, Dispatcher);
             timer.Interval = new TimeSpan(0, 0, 10);
-            timer.Tick += delegate (object? o, EventArgs by)
+            timer.Tick += delegate (object? o, EventArgs args)
             {
                 ViewModel.ShowWebViewIfHidden();
                 timer.Stop();

@@ -252,7 +252,7 @@ internal partial class SandboxViewModel : ObservableObject, INavigationAware
         }
     }
 
-    public async Task DeactivateSandbox(int exit_code_of_browser = 0)
+    public async Task DeactivateSandbox(int exit_code_of_browser = BrowserProcessExitCode.Quit)
     {
         Logger.Instance.WriteDebugLog("Unsubscribe ServiceRestartedAfterActivated");
         // Unsubscribing first stops a late restart event from cancelling a token that the next
@@ -307,7 +307,7 @@ internal partial class SandboxViewModel : ObservableObject, INavigationAware
             if (serviceRestarted == true)
             {
                 Logger.Instance.WriteDebugLog($"Detected service is restarted. Change exit_code_of_browser:{exit_code_of_browser}");
-                exit_code_of_browser = 2;
+                exit_code_of_browser = BrowserProcessExitCode.ServiceRestarted;
             }
 
             Logger.Instance.WriteDebugLog($"exit_code_of_browser:{exit_code_of_browser}");
@@ -315,25 +315,25 @@ internal partial class SandboxViewModel : ObservableObject, INavigationAware
             // (including the default 0) quits the app.
             switch (exit_code_of_browser)
             {
-                case 1:
+                case BrowserProcessExitCode.Logout:
                     navigationService.Navigate<HomeViewModel>();
                     break;
-                case 2:
+                case BrowserProcessExitCode.ServiceRestarted:
                     ShowError(
                         Properties.Resources.RsStrTitleForcedLogout,
                         Properties.Resources.RsStrMsgServiceRestarted);
                     break;
-                case 3:
+                case BrowserProcessExitCode.AutoLoginCertificateError:
                     ShowError(
                         Properties.Resources.RsStrTitleForcedLogout,
                         Properties.Resources.RsStrMsgAutoAuthFailedCertificateError);
                     break;
-                case 4:
+                case BrowserProcessExitCode.AutoLoginNoLicense:
                     ShowError(
                         Properties.Resources.RsStrTitleForcedLogout,
                         Properties.Resources.RsStrMsgAutoAuthFailedNoLicense);
                     break;
-                case 5:
+                case BrowserProcessExitCode.AutoLoginFailed:
                     ShowError(
                         Properties.Resources.RsStrTitleForcedLogout,
                         Properties.Resources.RsStrMsgAutoAuthFailed);
