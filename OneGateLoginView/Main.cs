@@ -1,10 +1,10 @@
 using System;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using CsCore;
+using CsCore.Sandbox;
 using Microsoft.Extensions.DependencyInjection;
 using OneGateLoginView.Services;
 using OneGateLoginView.ViewModel;
-using ISandboxCore = CsCore.Sandbox.ISandboxService;
 
 namespace OneGateLoginView;
 
@@ -42,7 +42,7 @@ public static class Main
 
         serviceCollection.AddSingleton<ICommonServiceAPI>(new CommonServiceAPI());
 
-        serviceCollection.AddSingleton<ISandboxCore>(new CsCore.Sandbox.SandboxOperations());
+        serviceCollection.AddSingleton<ISandboxService>(new SandboxOperations());
 
         // A single MainViewModel is shared by MainWindow and the navigation service. The page view
         // models are transient and are created anew on each resolve.
