@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Xaml.Behaviors.Wpf: Behavior<T> and Interaction.Behaviors, only what
-// 003_VALDADEX uses.
+// VALDADEX uses.
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Windows;

@@ -1,5 +1,5 @@
 // Stand-in for Dragablz: a TabControl whose tabs close through a callback and can be torn off
-// into a new window, only what 003_VALDADEX uses. No reordering, docking or dropping onto a window.
+// into a new window, only what VALDADEX uses. No reordering, docking or dropping onto a window.
 using System.Collections;
 using System.Windows;
 using System.Windows.Controls;

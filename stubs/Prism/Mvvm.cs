@@ -1,4 +1,4 @@
-// Stand-in for Prism.Core / Prism.Wpf (Prism.Mvvm, Prism.Commands, Prism.Events, Prism.Ioc): only what 003_VALDADEX uses.
+// Stand-in for Prism.Core / Prism.Wpf (Prism.Mvvm, Prism.Commands, Prism.Events, Prism.Ioc): only what VALDADEX uses.
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows;

@@ -1,4 +1,4 @@
-// Stand-in for Prism.Unity's PrismApplication: only what 003_VALDADEX uses.
+// Stand-in for Prism.Unity's PrismApplication: only what VALDADEX uses.
 using System.Windows;
 using Prism.Ioc;
 using Prism.Regions;

@@ -1,5 +1,5 @@
 // Stand-in for Prism.Wpf's regions: a ContentControl region with view navigation and a journal,
-// only what 003_VALDADEX uses.
+// only what VALDADEX uses.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
