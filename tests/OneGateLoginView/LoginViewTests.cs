@@ -122,7 +122,8 @@ public class LoginViewTests : StandInServerTest
         await ((SandboxViewModel)login.Content).LoadedCommand.ExecuteAsync(null);
         Assert.True(sandbox.IsSandboxEnabled());
 
-        login.WaitFor(() => login.Content is not SandboxViewModel || login.QuitReceived);
+        // the page shows once NavigatedTo has filled it in
+        login.WaitFor(() => login.QuitReceived || login.Content is HomeViewModel || login.Content is ErrorViewModel { Description: not null });
         Assert.False(sandbox.IsSandboxEnabled());
         var expected = new Dictionary<int, string>
         {
@@ -183,7 +184,7 @@ public class LoginViewTests : StandInServerTest
             File.SetLastWriteTimeUtc(stamp, DateTime.UtcNow.AddMinutes(1));
 
             // the service is polled each second, and the browser gets five seconds to close
-            login.WaitFor(() => login.Content is ErrorViewModel, 30);
+            login.WaitFor(() => login.Content is ErrorViewModel { Description: not null }, 30);
             var error = (ErrorViewModel)login.Content;
             Assert.Equal((Resources.RsStrTitleForcedLogout, Resources.RsStrMsgServiceRestarted), (error.Title, error.Description));
             Assert.False(login.Get<ISandboxService>().IsSandboxEnabled());
