@@ -86,8 +86,7 @@ namespace VALDADEX
             {
                 m_AlreadyRun = true;
             }
-            FontFamily fontFamily = null;
-            fontFamily = new FontFamily("Meiryo UI");
+            FontFamily fontFamily = new FontFamily("Meiryo UI");
             var windowstyle = new Style(typeof(Window));
             windowstyle.Setters.Add(new Setter(Control.FontFamilyProperty, fontFamily));
             windowstyle.Setters.Add(new Setter(Control.FontSizeProperty, 12.0));

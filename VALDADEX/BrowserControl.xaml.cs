@@ -1752,7 +1752,7 @@ namespace VALDADEX
 
             // Ctrl
             inputs[0] = new Input();
-            inputs[0].Type = 1; // keyboard
+            inputs[0].Type = INPUT_KEYBOARD;
             inputs[0].ui.Keyboard.VirtualKey = 0x11;
             inputs[0].ui.Keyboard.ScanCode = (ushort)MapVirtualKey(0x11, MAPVK_VK_TO_VSC);
             inputs[0].ui.Keyboard.Flags = 0;
@@ -1761,7 +1761,7 @@ namespace VALDADEX
 
             // F
             inputs[1] = new Input();
-            inputs[1].Type = 1; // keyboard
+            inputs[1].Type = INPUT_KEYBOARD;
             inputs[1].ui.Keyboard.VirtualKey = 0x46;
             inputs[1].ui.Keyboard.ScanCode = (ushort)MapVirtualKey(0x46, MAPVK_VK_TO_VSC);
             inputs[1].ui.Keyboard.Flags = 0;
@@ -1770,19 +1770,19 @@ namespace VALDADEX
 
             // F UP
             inputs[2] = new Input();
-            inputs[2].Type = 1; // keyboard
+            inputs[2].Type = INPUT_KEYBOARD;
             inputs[2].ui.Keyboard.VirtualKey = 0x46;
             inputs[2].ui.Keyboard.ScanCode = (ushort)MapVirtualKey(0x46, MAPVK_VK_TO_VSC);
-            inputs[2].ui.Keyboard.Flags = 2;  //0x02:KEYEVENTF_KEYUP
+            inputs[2].ui.Keyboard.Flags = KEYEVENTF_KEYUP;
             inputs[2].ui.Keyboard.Time = 0;
             inputs[2].ui.Keyboard.ExtraInfo = IntPtr.Zero;
 
             // Ctrl UP
             inputs[3] = new Input();
-            inputs[3].Type = 1; // keyboard
+            inputs[3].Type = INPUT_KEYBOARD;
             inputs[3].ui.Keyboard.VirtualKey = 0x11;
             inputs[3].ui.Keyboard.ScanCode = (ushort)MapVirtualKey(0x11, MAPVK_VK_TO_VSC);
-            inputs[3].ui.Keyboard.Flags = 2; //0x02:KEYEVENTF_KEYUP
+            inputs[3].ui.Keyboard.Flags = KEYEVENTF_KEYUP;
             inputs[3].ui.Keyboard.Time = 0;
             inputs[3].ui.Keyboard.ExtraInfo = IntPtr.Zero;
 
@@ -1803,7 +1803,7 @@ namespace VALDADEX
 
             // Ctrl
             inputs[0] = new Input();
-            inputs[0].Type = 1; // keyboard
+            inputs[0].Type = INPUT_KEYBOARD;
             inputs[0].ui.Keyboard.VirtualKey = 0x11;
             inputs[0].ui.Keyboard.ScanCode = (ushort)MapVirtualKey(0x11, MAPVK_VK_TO_VSC);
             inputs[0].ui.Keyboard.Flags = 0;
@@ -1811,7 +1811,7 @@ namespace VALDADEX
             inputs[0].ui.Keyboard.ExtraInfo = IntPtr.Zero;
 
             inputs[1] = new Input();
-            inputs[1].Type = 1; // keyboard
+            inputs[1].Type = INPUT_KEYBOARD;
             inputs[1].ui.Keyboard.VirtualKey = arrowKey;
             inputs[1].ui.Keyboard.ScanCode = (ushort)MapVirtualKey(arrowKey, MAPVK_VK_TO_VSC);
             inputs[1].ui.Keyboard.Flags = 0;
@@ -1819,19 +1819,19 @@ namespace VALDADEX
             inputs[1].ui.Keyboard.ExtraInfo = IntPtr.Zero;
 
             inputs[2] = new Input();
-            inputs[2].Type = 1; // keyboard
+            inputs[2].Type = INPUT_KEYBOARD;
             inputs[2].ui.Keyboard.VirtualKey = arrowKey;
             inputs[2].ui.Keyboard.ScanCode = (ushort)MapVirtualKey(arrowKey, MAPVK_VK_TO_VSC);
-            inputs[2].ui.Keyboard.Flags = 2;  //0x02:KEYEVENTF_KEYUP
+            inputs[2].ui.Keyboard.Flags = KEYEVENTF_KEYUP;
             inputs[2].ui.Keyboard.Time = 0;
             inputs[2].ui.Keyboard.ExtraInfo = IntPtr.Zero;
 
             // Ctrl UP
             inputs[3] = new Input();
-            inputs[3].Type = 1; // keyboard
+            inputs[3].Type = INPUT_KEYBOARD;
             inputs[3].ui.Keyboard.VirtualKey = 0x11;
             inputs[3].ui.Keyboard.ScanCode = (ushort)MapVirtualKey(0x11, MAPVK_VK_TO_VSC);
-            inputs[3].ui.Keyboard.Flags = 2; //0x02:KEYEVENTF_KEYUP
+            inputs[3].ui.Keyboard.Flags = KEYEVENTF_KEYUP;
             inputs[3].ui.Keyboard.Time = 0;
             inputs[3].ui.Keyboard.ExtraInfo = IntPtr.Zero;
 

@@ -152,7 +152,7 @@ namespace VALDADEX
         {
             if(e.MiddleButton == MouseButtonState.Pressed)
             {
-                MiddleMouseDownSender = (object)sender;
+                MiddleMouseDownSender = sender;
             }
         }
 
@@ -771,8 +771,8 @@ namespace VALDADEX
         private void txtSourceViewUrl_GotKeyboardFocus(object sender, System.Windows.Input.KeyboardFocusChangedEventArgs e)
         {
             Trace.WriteLine("txtSourceViewUrl_GotKeyboardFocus");
-            TextBox? items = sender as TextBox;
-            if (items != null)
+            TextBox? textBox = sender as TextBox;
+            if (textBox != null)
             {
                 var vm = DataContext as BrowserWindowViewModel;
                 if(vm != null)
@@ -780,7 +780,7 @@ namespace VALDADEX
                     vm.ResetSourseUrl();
                 }
 
-                items.Visibility = System.Windows.Visibility.Hidden;
+                textBox.Visibility = System.Windows.Visibility.Hidden;
                 txtSourceUrl.Visibility = System.Windows.Visibility.Visible;
                 txtSourceUrl.Focus();
                 System.Windows.Input.Keyboard.Focus(txtSourceUrl);
@@ -792,10 +792,10 @@ namespace VALDADEX
             // A right click moves focus to the context menu. Without this flag the editable box
             // would switch back to display mode while the menu opens.
             if (IsOpenAddressContextMenu) return;
-            TextBox? items = sender as TextBox;
-            if (items != null)
+            TextBox? textBox = sender as TextBox;
+            if (textBox != null)
             {
-                items.Visibility = System.Windows.Visibility.Hidden;
+                textBox.Visibility = System.Windows.Visibility.Hidden;
                 txtSourceViewUrl.Visibility = System.Windows.Visibility.Visible;
             }
 

@@ -10,8 +10,6 @@ namespace ABSG_CORE3
     /// </summary>
     public static class WindowPlacement
     {
-        private const int SW_SHOWMINIMIZED = 2;
-
         public static void SetWindowPosition(string placement, Window window)
         {
             try
@@ -20,7 +18,7 @@ namespace ABSG_CORE3
                 value.length = Marshal.SizeOf<Win32.WINDOWPLACEMENT>();
                 value.flags = 0;
                 // 最小化では復元しない
-                value.showCmd = value.showCmd == SW_SHOWMINIMIZED ? (int)SW.SHOWNORMAL : value.showCmd;
+                value.showCmd = value.showCmd == (int)SW.SHOWMINIMIZED ? (int)SW.SHOWNORMAL : value.showCmd;
                 Win32.SetWindowPlacement(new WindowInteropHelper(window).Handle, ref value);
             }
             catch (Exception e)

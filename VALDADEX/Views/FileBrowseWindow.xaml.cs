@@ -82,12 +82,11 @@ namespace VALDADEX.Views
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // The view model is filled here, after load, because auto-wiring sets DataContext only
-            // once the XAML is read; this casts Owner, so the window needs an owner set before
+            // once the XAML is read; this reads Owner, so the window needs an owner set before
             // Show.
-            Prism.Regions.IRegionManager regionMono = Prism.Regions.RegionManager.GetRegionManager(this);
-            (DataContext as ViewModels.FileBrowseWindowViewModel).MyRegionManager = regionMono;
+            (DataContext as ViewModels.FileBrowseWindowViewModel).MyRegionManager = Prism.Regions.RegionManager.GetRegionManager(this);
 
-            (DataContext as ViewModels.FileBrowseWindowViewModel).OwnerWindowUid = ((Window)Owner).Uid;
+            (DataContext as ViewModels.FileBrowseWindowViewModel).OwnerWindowUid = Owner.Uid;
             (DataContext as ViewModels.FileBrowseWindowViewModel).IsMultiSelect = IsMultiSelect;
             (DataContext as ViewModels.FileBrowseWindowViewModel).Navigate(IsFileSelectMode, InitFilePath);
         }

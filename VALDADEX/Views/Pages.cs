@@ -62,7 +62,7 @@ namespace VALDADEX.Views
             fileDirectoryViewModel = listViewItem!.DataContext as FileDirectoryViewModel;
             // Assumes the item's context menu holds at least eight MenuItems; fewer or
             // non-MenuItem entries would throw on the indexing or the null-forgiving casts below.
-            ItemCollection itemCollection = ((listViewItem!.ContextMenu as ContextMenu)!).Items;
+            ItemCollection itemCollection = listViewItem!.ContextMenu!.Items;
 
             // Counts the list's whole selection, not just the clicked row, so a right-click inside
             // a multi-selection uses the multi-select layout.
