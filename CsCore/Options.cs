@@ -105,7 +105,7 @@ namespace CsCore
         public bool SecureBrowserIsDefaultBrowser()
         {
             return NativeMethods.SendMessageTimeout((IntPtr)LoginWindowHandle, NativeMethods.WM_SECURE_BROWSER_IS_DEFAULT_BROWSER,
-                IntPtr.Zero, IntPtr.Zero, NativeMethods.SMTO_ABORTIFHUNG, 1000, out var result) != IntPtr.Zero && result == (IntPtr)1;
+                IntPtr.Zero, IntPtr.Zero, NativeMethods.SMTO_ABORTIFHUNG, 1000, out var result) != IntPtr.Zero && result == 1;
         }
 
         public void LaunchDefaultBrowserSetting()
