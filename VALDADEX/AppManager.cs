@@ -738,7 +738,7 @@ namespace VALDADEX
                     // Ctrl + Q ブラウザを閉じる
                     if (((e.IsCtrlDown) && (e.DownKey == Key.Q)))
                     {
-                        this.QuitApplication(0);
+                        this.QuitApplication(BrowserProcessExitCode.Quit);
                         e.Handled = true;
                         return;
                     }
@@ -1666,7 +1666,7 @@ namespace VALDADEX
 
                 string msg = MessageResource.msgCloseComfirm;
                 // ログアウト
-                if (exitCode == 1)
+                if (exitCode == BrowserProcessExitCode.Logout)
                 {
                     msg = MessageResource.dlgLogoutComfirm;
                 }
@@ -1824,7 +1824,7 @@ namespace VALDADEX
 
                 // コネクションを受け付ける準備
                 m_Npss = new NamedPipeServerStream(
-                    "SSB2Pipe-08B18B2C-26CC-4F8F-8D6A-4B1C3FCC4DD0",
+                    App.SSB2_PIPE,
                     PipeDirection.InOut,
                     1,  // 同時接続数
                     PipeTransmissionMode.Byte,
@@ -1910,7 +1910,7 @@ namespace VALDADEX
 
                     if (!String.IsNullOrEmpty(url))
                     {
-                        if (String.Compare(url, "WrappingBoxServiceRestarted", true) == 0)
+                        if (String.Compare(url, BrowserProcessUtil.ServiceRestartedMessage, true) == 0)
                         {
                             Logger.WriteInfoLog("WrappingBoxServiceRestarted Recieved.");
 
@@ -1918,7 +1918,7 @@ namespace VALDADEX
                             // 強制ログアウト
                             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                             {
-                                QuitApplication(2);
+                                QuitApplication(BrowserProcessExitCode.ServiceRestarted);
                             }));
 
                         }

@@ -377,7 +377,7 @@ namespace VALDADEX
                 {
                     e.Cancel = true;
 
-                    AppManager.Instance.QuitApplication(0);
+                    AppManager.Instance.QuitApplication(CsCore.BrowserProcessExitCode.Quit);
 
                 }
             }

@@ -1049,12 +1049,12 @@ namespace VALDADEX
 
         void ExecuteQuit()
         {
-            AppManager.Instance.QuitApplication(0);
+            AppManager.Instance.QuitApplication(BrowserProcessExitCode.Quit);
         }
 
         void ExecuteLogout()
         {
-            AppManager.Instance.QuitApplication(1);
+            AppManager.Instance.QuitApplication(BrowserProcessExitCode.Logout);
         }
 
         void ZoomOut()
@@ -1091,7 +1091,7 @@ namespace VALDADEX
             if (AppManager.Instance.GetWindowCount() == 1 && Items.Count == 1)
             {
                 args.Cancel();
-                AppManager.Instance.QuitApplication(0);
+                AppManager.Instance.QuitApplication(BrowserProcessExitCode.Quit);
             }
             else
             {
