@@ -26,11 +26,11 @@ namespace VALDADEX
             // A null, empty or separator-free size leaves IconSize unchanged, as does "180x180x2"
             // or any non-numeric part.
             if (string.IsNullOrEmpty(strSize) || !strSize.Contains("x")) { return; }
-            var c = strSize.Split(Sepa);
-            if (c.Length != 2) { return; }
+            var parts = strSize.Split(Sepa);
+            if (parts.Length != 2) { return; }
             // Example: "180x180" gives a 180 by 180 size; a parse failure is swallowed and keeps
             // the old value.
-            try { IconSize = new System.Drawing.Size(int.Parse(c[0]), int.Parse(c[1])); }
+            try { IconSize = new System.Drawing.Size(int.Parse(parts[0]), int.Parse(parts[1])); }
             catch { }
         }
         private char[] Sepa = { 'x' };
